@@ -57,6 +57,9 @@ internal static class CraftConfig
   public static void Init(ConfigFile file)
   {
     mirror = new ConfigMirror(file, OnEntryChanged);
+    //a plugin loaded again binds its key slots anew, in its new file
+    keyEntries.Clear();
+    craftsEntries.Clear();
     showHintsEntry = mirror.Bind(SettingsSection, ShowHintsKey, true,
       "List the keys and how many each crafts under the Craft button", order: 3);
     fullExperienceEntry = mirror.Bind(SettingsSection, FullExperienceKey, true,

@@ -35,9 +35,9 @@ namespace CraftMore
         private void OnDestroy()
         {
             Watcher?.Dispose();
-            // UnpatchSelf removes only the patches made under this plugin's Harmony id. The null
-            // checks cover an Awake that didn't finish.
-            harmony?.UnpatchSelf();
+            // UnpatchAll with this Harmony's id removes only the patches made under this plugin's id.
+            // The null checks cover an Awake that didn't finish.
+            harmony?.UnpatchAll(harmony.Id);
         }
     }
 }

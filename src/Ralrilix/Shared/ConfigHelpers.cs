@@ -35,7 +35,7 @@ namespace Ralrilix.Shared
             config.SettingChanged += OnSettingChanged;
         }
 
-        public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, string description, AcceptableValueBase acceptableValues, int? order, string displayName)
+        public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, string description, AcceptableValueBase acceptableValues = null, int? order = null, string displayName = null)
         {
             var attributes = new ConfigurationManagerAttributes { Order = order, DispName = displayName };
             var desc = new ConfigDescription(description, acceptableValues, attributes);

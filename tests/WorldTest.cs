@@ -32,13 +32,11 @@ namespace CraftMore.Tests
         }
 
         /// <summary>Writes the config file and loads it, as the plugin does when the file is saved</summary>
-        protected static void Configure(string folder, params string[] lines)
+        protected void Configure(params string[] lines)
         {
-            File.WriteAllLines(Path.Combine(folder, "ralrilix.CraftMore.cfg"), lines);
+            File.WriteAllLines(ConfigPath, lines);
             CraftConfig.Load();
         }
-
-        protected void Configure(params string[] lines) => Configure(Folder, lines);
 
         public void Dispose()
         {

@@ -61,8 +61,6 @@ namespace Example
             if (Gui.gameObject.activeSelf) Gui.UpdateRecipe(Player, FrameSeconds);
         }
 
-        public int Count(string item) => Player.GetInventory().CountItems(item);
-
         public string Run(string line)
         {
             var words = line.Trim().Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);

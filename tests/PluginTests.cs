@@ -12,11 +12,11 @@ namespace CraftMore.Tests
             Assert.Contains("LeftControl = Stack", File.ReadAllText(ConfigPath));
             Assert.Contains("Craft More 1.0.1 loaded", Log.ToString());
             Run("give Wood 50", "give Resin 50", "select Torch", "hold LeftControl", "craft", "wait 2");
-            Assert.Equal(2, World.Count("Torch"));
+            Assert.Equal(2, Count("Torch"));
 
             World.Unload();
             Run("cancel", "craft", "wait 5");
-            Assert.Equal(3, World.Count("Torch"));
+            Assert.Equal(3, Count("Torch"));
             File.WriteAllText(ConfigPath, "F = 3");
             Thread.Sleep(300);
             Plugin.Watcher.Update();

@@ -26,6 +26,8 @@ namespace CraftMore.Tests
 
         protected string ConfigPath => Path.Combine(Folder, "ralrilix.CraftMore.cfg");
 
+        protected int Count(string item) => World.Player.GetInventory().CountItems(item);
+
         protected void Run(params string[] lines)
         {
             foreach (var line in lines) World.Run(line);

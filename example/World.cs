@@ -61,6 +61,16 @@ namespace Example
             if (Gui.gameObject.activeSelf) Gui.UpdateRecipe(Player, FrameSeconds);
         }
 
+        /// <summary>The label the plugin puts under the Craft button, null while it is hidden or not made yet</summary>
+        public string Hint
+        {
+            get
+            {
+                var label = Gui.m_craftButton.Find("CraftMoreHint")?.GetComponent<TMP_Text>();
+                return label && label.gameObject.activeSelf ? label.text : null;
+            }
+        }
+
         public string Run(string line)
         {
             var words = line.Trim().Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
@@ -147,11 +157,10 @@ namespace Example
         {
             var items = Player.GetInventory().GetAllItems().Select(item => $"{item.m_shared.m_name} {item.m_stack}");
             var dropped = ItemDrop.Dropped.Select(drop => $"{drop.item.m_shared.m_name} {drop.item.m_stack} at {drop.position}");
-            var hint = Gui.m_craftButton.Find("CraftMoreHint")?.GetComponent<TMP_Text>();
             return $"inventory: {string.Join(", ", items.DefaultIfEmpty("empty"))} ({Player.GetInventory().GetEmptySlots()} slots free)\n"
                 + $"dropped: {string.Join(", ", dropped.DefaultIfEmpty("nothing"))}\n"
                 + $"skills: Crafting {Player.m_skills.GetLevel(Skills.SkillType.Crafting)}\n"
-                + $"hint: {(hint && hint.gameObject.activeSelf ? hint.text : "(hidden)")}\n"
+                + $"hint: {Hint ?? "(hidden)"}\n"
                 + $"button: {Gui.m_craftButton.GetComponentInChildren<TMP_Text>(true).text}\n"
                 + $"bar: {Gui.m_craftProgressBar}";
         }

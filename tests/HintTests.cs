@@ -1,4 +1,3 @@
-using TMPro;
 using UnityEngine;
 using Xunit;
 
@@ -53,8 +52,7 @@ namespace CraftMore.Tests
         private string Hint()
         {
             World.Frame();
-            var label = World.Gui.m_craftButton.Find("CraftMoreHint")?.GetComponent<TMP_Text>();
-            return label && label.gameObject.activeSelf ? label.text : null;
+            return World.Hint;
         }
     }
 }

@@ -194,7 +194,7 @@ namespace CraftMore
             int ok = 1;
             int fail = 2;
             // The last argument to HaveRequirements is the craft count being tested.
-            while (fail <= 10000 && player.HaveRequirements(recipe, false, 1, fail))
+            while (fail <= CraftConfig.MaxCount && player.HaveRequirements(recipe, false, 1, fail))
             {
                 ok = fail;
                 fail *= 2;
@@ -203,7 +203,7 @@ namespace CraftMore
             // The cap keeps the result at or below 10000. Example: materials for 13 pass at 2, 4
             // and 8 and fail at 16. The search then tries 12 (ok), 14 (fail) and 13 (ok), and
             // returns 13.
-            fail = Mathf.Min(fail, 10001);
+            fail = Mathf.Min(fail, CraftConfig.MaxCount + 1);
             while (fail - ok > 1)
             {
                 int middle = (ok + fail) / 2;

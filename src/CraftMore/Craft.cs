@@ -219,18 +219,18 @@ namespace CraftMore
             // Entries without an item are ignored. For only-one-ingredient recipes, a single
             // zero-cost entry makes the recipe free. Otherwise every entry must cost nothing, so
             // an empty list counts as free.
-            bool noOneCost = false;
-            bool noCost = true;
+            bool anyFree = false;
+            bool allFree = true;
             foreach (var requirement in recipe.m_resources)
             {
                 if (requirement.m_resItem == null) continue;
 
-                if (requirement.GetAmount(1) <= 0) noOneCost = true;
-                else noCost = false;
+                if (requirement.GetAmount(1) <= 0) anyFree = true;
+                else allFree = false;
             }
 
-            if (recipe.m_requireOnlyOneIngredient) return noOneCost;
-            else return noCost;
+            if (recipe.m_requireOnlyOneIngredient) return anyFree;
+            else return allFree;
         }
 
         public static int GetCraftCount(CraftKey craftKey, Recipe recipe, Player player)
@@ -380,7 +380,7 @@ namespace CraftMore
             }
         }
 
-        public static IEnumerable<CodeInstruction> ReplaceButtonAndSpace(IEnumerable<CodeInstruction> instructions)
+        public static IEnumerable<CodeInstruction> ReplaceButtonAndCanAddItem(IEnumerable<CodeInstruction> instructions)
         {
             instructions = ReplaceCalls(instructions,
                 AccessTools.Method(typeof(ZInput), "GetButton"),

@@ -25,7 +25,7 @@ namespace CraftMore
 
         private static IEnumerable<CodeInstruction> Transpiler(IEnumerable<CodeInstruction> instructions)
         {
-            return Craft.ReplaceButtonAndSpace(instructions);
+            return Craft.ReplaceButtonAndCanAddItem(instructions);
         }
     }
 
@@ -38,7 +38,7 @@ namespace CraftMore
             // untouched.
             var original = AccessTools.Method(typeof(Inventory), nameof(Inventory.AddItem),
                 new[] { typeof(string), typeof(int), typeof(int), typeof(int), typeof(long), typeof(string), typeof(Vector2i), typeof(bool), typeof(bool), typeof(bool) });
-            instructions = Craft.ReplaceButtonAndSpace(instructions);
+            instructions = Craft.ReplaceButtonAndCanAddItem(instructions);
             instructions = Craft.ReplaceCalls(instructions, original,
                 AccessTools.Method(typeof(Craft), nameof(Craft.AddItem)));
 

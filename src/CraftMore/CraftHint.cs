@@ -80,20 +80,20 @@ internal static class CraftHint
   /// <summary>Creates the label to display the info we want</summary>
   private static TextMeshProUGUI CreateLabel(InventoryGui gui)
   {
-    var tmp = gui.m_craftButton.GetComponentInChildren<TMP_Text>(true);
-    if (tmp == null) return null;
+    var buttonText = gui.m_craftButton.GetComponentInChildren<TMP_Text>(true);
+    if (buttonText == null) return null;
     var go = new GameObject("CraftMoreHint", typeof(RectTransform));
     go.transform.SetParent(gui.m_craftButton.transform, false);
-    var obj = (RectTransform)go.transform;
-    obj.anchorMin = new Vector2(0f, 0f);
-    obj.anchorMax = new Vector2(1f, 0f);
-    obj.pivot = new Vector2(0.5f, 1f);
-    obj.anchoredPosition = new Vector2(0f, -Gap);
-    obj.sizeDelta = new Vector2(0f, 30f);
+    var rect = (RectTransform)go.transform;
+    rect.anchorMin = new Vector2(0f, 0f);
+    rect.anchorMax = new Vector2(1f, 0f);
+    rect.pivot = new Vector2(0.5f, 1f);
+    rect.anchoredPosition = new Vector2(0f, -Gap);
+    rect.sizeDelta = new Vector2(0f, 30f);
     var text = go.AddComponent<TextMeshProUGUI>();
-    text.font = tmp.font;
-    text.fontSharedMaterial = tmp.fontSharedMaterial;
-    text.fontSize = (tmp.enableAutoSizing ? tmp.fontSizeMax : tmp.fontSize) * FontScale;
+    text.font = buttonText.font;
+    text.fontSharedMaterial = buttonText.fontSharedMaterial;
+    text.fontSize = (buttonText.enableAutoSizing ? buttonText.fontSizeMax : buttonText.fontSize) * FontScale;
     text.color = Color.white;
     text.alignment = TextAlignmentOptions.Top;
     text.textWrappingMode = TextWrappingModes.NoWrap;

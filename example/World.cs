@@ -149,8 +149,9 @@ namespace Example
             var key = rest.Substring(slash + 1, equals - slash - 1).Trim();
             var entry = Plugin.Config[section, key];
             if (entry == null) return $"no entry {section}/{key}";
-            entry.SetSerializedValue(rest.Substring(equals + 1).Trim());
-            return $"set {section}/{key} to {rest.Substring(equals + 1).Trim()}";
+            var value = rest.Substring(equals + 1).Trim();
+            entry.SetSerializedValue(value);
+            return $"set {section}/{key} to {value}";
         }
 
         private string Show()
